@@ -10,7 +10,7 @@ namespace FishingEnhanced
     public class Plugin : BaseUnityPlugin
     {
         /// <summary>
-        /// Also the Harmony ID, so UnpatchSelf removes only these patches.
+        /// Also the Harmony ID, so UnpatchAll(ModGuid) removes only these patches.
         /// </summary>
         public const string ModGuid = "com.veldazo.valheim.fishingenhanced";
         public const string ModName = "Fishing Enhanced";
@@ -55,7 +55,7 @@ namespace FishingEnhanced
 
         private void OnDestroy()
         {
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(ModGuid);
         }
 
         internal static bool IsInWater(Fish fish)
