@@ -53,6 +53,12 @@ namespace FishingEnhanced
             if (ZoneSystem.instance != null && ZoneSystem.instance.GetSolidHeight(pos) > level - 0.5f) return false;
             Rigidbody rb = ff.GetComponent<Rigidbody>();
             if (rb != null && Mathf.Abs(rb.linearVelocity.y) > 1.5f) return false; // falling/bobbing, not resting
+            return true;
+        }
+
+        // True once the bait has passed the resting checks for SettleTime.
+        private bool Settled(FishingFloat ff)
+        {
             int id = ff.GetInstanceID();
             // The first qualifying check only records the time. With 0.5 s ticks, steering starts
             // about two checks later.
@@ -86,6 +92,7 @@ namespace FishingEnhanced
                 // Only baits this client owns are considered.
                 if (floatNv == null || !floatNv.IsValid() || !floatNv.IsOwner()) continue;
                 if (!BaitInWater(ff)) { _settled.Remove(ff.GetInstanceID()); continue; }
+                if (!Settled(ff)) continue;
                 // A float that already has a catch stops luring.
                 if (FloatGetCatch != null && FloatGetCatch.Invoke(ff, null) != null) continue; // already hooked something
                 // Aim a little below the bait, mid-water.
