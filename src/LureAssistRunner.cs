@@ -36,7 +36,7 @@ namespace FishingEnhanced
         private static float WaterLevelAt(Vector3 pos)
         {
             // Water *surface* at the bait, not the ocean from the player (which strands fish).
-            if (GetLiquidLevel != null) try { return (float)GetLiquidLevel.Invoke(null, new object[] { pos, 1f, (LiquidType)0 }); }
+            if (GetLiquidLevel != null) try { return (float)GetLiquidLevel.Invoke(null, new object[] { pos, 1f, LiquidType.Water }); }
                 catch { /* fall through to zone level */ }
             return ZoneSystem.instance != null ? ZoneSystem.instance.m_waterLevel : 30f;
         }
